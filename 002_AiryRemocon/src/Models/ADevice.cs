@@ -243,7 +243,7 @@ namespace AiryRemocon.Models
                 Array.Copy(_vals[0xf1], d, _vals[0xf1].Length);
                 if (change.State != _sys[change.Idx].State)
                 {
-                    d[change.ActualIdx * 7] = (byte)((change.State == Devsys.SYS_STATE_NORMAL) ? 0x31 : 0x30);
+                    d[change.ActualIdx * 7] = (byte)((change.State == Devsys.SYSTEM_STATE_ON) ? 0x31 : 0x30);
                 }
                 if (change.SetTemp != _sys[change.Idx].SetTemp)
                 {
@@ -251,18 +251,18 @@ namespace AiryRemocon.Models
                 }
                 if (change.Flow != _sys[change.Idx].Flow)
                 {
-                    d[change.ActualIdx * 7 + 2] = (byte)((change.Flow == Devsys.SYS_FLOW_OFF) ? 0x41 : ((change.Flow == Devsys.SYS_FLOW_WEAK) ? 0x31 : 0x32));
+                    d[change.ActualIdx * 7 + 2] = (byte)((change.Flow == Devsys.SYSTEM_FLOW_AUTO) ? 0x41 : ((change.Flow == Devsys.SYSTEM_FLOW_WEAK) ? 0x31 : 0x32));
                 }
                 if (change.TimerMode != _sys[change.Idx].TimerMode)
                 {
                     // Changing the timer mode clears the on/off timer byte, so only off or
                     // recommended can be set from here.
                     d[change.ActualIdx * 7 + 3] = (byte)(0x30);
-                    d[change.ActualIdx * 7 + 6] = (byte)((change.TimerMode == Devsys.SYS_TIMER_RECOM) ? 0x31 : 0x30);
+                    d[change.ActualIdx * 7 + 6] = (byte)((change.TimerMode == Devsys.SYSTEM_TIMER_RECOM) ? 0x31 : 0x30);
                 }
                 if (Is1801 && (change.FloorMode != _sys[change.Idx].FloorMode))
                 {
-                    d[28 + change.ActualIdx] = (byte)((change.FloorMode == Devsys.SYS_FLOOR_OFF) ? 0x40 : ((change.FloorMode == Devsys.SYS_FLOOR_LOW) ? 0x41 : ((change.FloorMode == Devsys.SYS_FLOOR_MID) ? 0x42 : 0x43)));
+                    d[28 + change.ActualIdx] = (byte)((change.FloorMode == Devsys.SYSTEM_FLOOR_OFF) ? 0x40 : ((change.FloorMode == Devsys.SYSTEM_FLOOR_WEAK) ? 0x41 : ((change.FloorMode == Devsys.SYSTEM_FLOOR_MIDDLE) ? 0x42 : 0x43)));
                 }
 
                 param.Epc.Add(new EnlEpc(0xf1, d));
@@ -276,7 +276,7 @@ namespace AiryRemocon.Models
 
                     d = new Byte[_vals[0xf3].Length];
                     Array.Copy(_vals[0xf3], d, _vals[0xf3].Length);
-                    d[27 + change.ActualIdx] = (byte)((change.SensorMode == Devsys.SYS_SENSOR_USE) ? 0x31 : 0x30);
+                    d[27 + change.ActualIdx] = (byte)((change.SensorMode == Devsys.SYSTEM_SENSOR_ON) ? 0x31 : 0x30);
                     param.Epc.Add(new EnlEpc(0xf3, d));
                     Controller.SendFrame(param);
                 }
@@ -582,10 +582,10 @@ namespace AiryRemocon.Models
                                         dtmp.State = 1;
                                         break;
                                     case 0x31:
-                                        dtmp.State = Devsys.SYS_STATE_NORMAL;
+                                        dtmp.State = Devsys.SYSTEM_STATE_ON;
                                         break;
                                     case 0x32:
-                                        dtmp.State = Devsys.SYS_STATE_KEEP;
+                                        dtmp.State = Devsys.SYSTEM_STATE_KEEP;
                                         break;
                                     default:
                                         dtmp.State = 0;
@@ -595,16 +595,16 @@ namespace AiryRemocon.Models
                                 switch (e.Edt[7 * i + 2])
                                 {
                                     case 0x31:
-                                        dtmp.Flow = Devsys.SYS_FLOW_WEAK;
+                                        dtmp.Flow = Devsys.SYSTEM_FLOW_WEAK;
                                         break;
                                     case 0x32:
-                                        dtmp.Flow = Devsys.SYS_FLOW_HIGH;
+                                        dtmp.Flow = Devsys.SYSTEM_FLOW_STRING;
                                         break;
                                     case 0x41:
-                                        dtmp.Flow = Devsys.SYS_FLOW_OFF;
+                                        dtmp.Flow = Devsys.SYSTEM_FLOW_AUTO;
                                         break;
                                     default:
-                                        dtmp.Flow = Devsys.SYS_FLOW_OFF;
+                                        dtmp.Flow = Devsys.SYSTEM_FLOW_AUTO;
                                         break;
                                 }
                                 // A non-0x30 on/off timer byte wins over the recommended-timer
@@ -613,16 +613,16 @@ namespace AiryRemocon.Models
                                 {
                                     if (e.Edt[7 * i + 6] == 0x30)
                                     {
-                                        dtmp.TimerMode = Devsys.SYS_TIMER_OFF;
+                                        dtmp.TimerMode = Devsys.SYSTEM_TIMER_OFF;
                                     }
                                     else
                                     {
-                                        dtmp.TimerMode = Devsys.SYS_TIMER_RECOM;
+                                        dtmp.TimerMode = Devsys.SYSTEM_TIMER_RECOM;
                                     }
                                 }
                                 else
                                 {
-                                    dtmp.TimerMode = Devsys.SYS_TIMER_TIME;
+                                    dtmp.TimerMode = Devsys.SYSTEM_TIMER_ON;
                                 }
                                 // The floor-heating bytes sit after the four 7-byte slots, one per
                                 // slot, at 28+i.
@@ -631,19 +631,19 @@ namespace AiryRemocon.Models
                                     switch (e.Edt[28 + i])
                                     {
                                         case 0x41:
-                                            dtmp.FloorMode = Devsys.SYS_FLOOR_LOW;
+                                            dtmp.FloorMode = Devsys.SYSTEM_FLOOR_WEAK;
                                             break;
                                         case 0x42:
-                                            dtmp.FloorMode = Devsys.SYS_FLOOR_MID;
+                                            dtmp.FloorMode = Devsys.SYSTEM_FLOOR_MIDDLE;
                                             break;
                                         case 0x43:
-                                            dtmp.FloorMode = Devsys.SYS_FLOOR_HIGH;
+                                            dtmp.FloorMode = Devsys.SYSTEM_FLOOR_STRING;
                                             break;
                                         case 0x40:
-                                            dtmp.FloorMode = Devsys.SYS_FLOOR_OFF;
+                                            dtmp.FloorMode = Devsys.SYSTEM_FLOOR_OFF;
                                             break;
                                         default:
-                                            dtmp.FloorMode = Devsys.SYS_FLOOR_OFF;
+                                            dtmp.FloorMode = Devsys.SYSTEM_FLOOR_OFF;
                                             break;
                                     }
                                 }
@@ -657,7 +657,7 @@ namespace AiryRemocon.Models
                             if ((0 < list3.Count()) && (27 + i < e.Edt.Length))
                             {
                                 Devsys dtmp = list3.First<Devsys>();
-                                dtmp.SensorMode = (e.Edt[27 + i] == 0x31) ? Devsys.SYS_SENSOR_USE : Devsys.SYS_SENSOR_UNUSE;
+                                dtmp.SensorMode = (e.Edt[27 + i] == 0x31) ? Devsys.SYSTEM_SENSOR_ON : Devsys.SYSTEM_SENSOR_OFF;
                             }
                         }
                         break;
