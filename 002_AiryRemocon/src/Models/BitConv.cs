@@ -102,9 +102,9 @@ namespace AiryRemocon.Models
             }
 
             string s = System.Text.Encoding.ASCII.GetString(data);
-            int nul = s.IndexOf("\0");
-            // Cuts at the first NUL; a NUL at index 0 does not match, so the string is kept whole.
-            if (0 < nul)
+            int nul = s.IndexOf('\0');
+            // Cuts at the first NUL; a NUL at index 0 gives an empty string.
+            if (0 <= nul)
             {
                 s = s.Substring(0, nul);
             }

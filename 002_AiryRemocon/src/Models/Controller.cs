@@ -69,7 +69,7 @@ namespace AiryRemocon.Models
         //------------------------------------------
         public static void Term()
         {
-            _udpClient.Close();
+            _udpClient?.Close();
             _online = false;
         }
 
@@ -171,14 +171,17 @@ namespace AiryRemocon.Models
         {
             foreach (var dev in _devs)
             {
+                System.Diagnostics.Debug.WriteLine(dev.Show());
             }
             lock (_lock)
             {
                 foreach (var r in _ready)
                 {
+                    System.Diagnostics.Debug.WriteLine(r.Show());
                 }
                 foreach (var s in _sent)
                 {
+                    System.Diagnostics.Debug.WriteLine(s.Show());
                 }
             }
         }
@@ -272,10 +275,14 @@ namespace AiryRemocon.Models
                 }
                 catch (SocketException e)
                 {
-                    if (e.ErrorCode == 10060)   // タイムアウト
+                    if (e.SocketErrorCode == SocketError.TimedOut)   // タイムアウト
                     {
                     }
                     else break;
+                }
+                catch (ObjectDisposedException)   // Term で閉じた
+                {
+                    break;
                 }
                 finally
                 {

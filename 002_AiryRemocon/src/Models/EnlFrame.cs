@@ -121,9 +121,9 @@ namespace AiryRemocon.Models
             while (point < frame.Length)
             {
                 // EPC byte plus PDC byte plus PDC data bytes, e.g. PDC 2 gives 4.
-                int data_len = 1 + 1 + frame[point + 1];
-                // A frame ending after an EPC byte with no PDC throws on frame[point + 1] before
-                // this check runs.
+                // A frame ending after an EPC byte with no PDC counts as 2 bytes, which the check
+                // below finds too long.
+                int data_len = 1 + 1 + ((point + 1 < frame.Length) ? frame[point + 1] : 0);
                 if (frame.Length < (point + data_len))
                 {
                     // Returning here keeps the properties parsed so far but leaves Esv 0x00.

@@ -138,9 +138,9 @@ namespace AiryRemocon.ViewModels
         public void Term()
         {
             House.Term();
-            // Term assumes Search has already run; _timer is only created there.
-            _timer.Change(System.Threading.Timeout.Infinite, System.Threading.Timeout.Infinite);
-            _timer.Dispose();
+            // _timer is only created by Search, which does not run without a network.
+            _timer?.Change(System.Threading.Timeout.Infinite, System.Threading.Timeout.Infinite);
+            _timer?.Dispose();
         }
 
         //設定
