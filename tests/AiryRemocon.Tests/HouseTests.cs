@@ -95,24 +95,22 @@ namespace AiryRemocon.Tests
         [Fact]
         public void DevSettingSendsPowerAndModeReadBackByThePoll()
         {
-            var change = Ycy.Duplicate();
-            change.Power = ADevice.DEVICE_POWER_OFF;
-            change.State = ADevice.DEVICE_STATE_DEHUM_MID;
-            LanFixture.Poll(Ycy, () => Ycy.DevSetting(change));
-            LanFixture.Poll(Ycy);
-            LanFixture.Poll(Ycy);
-            Assert.Equal((ADevice.DEVICE_POWER_OFF, ADevice.DEVICE_STATE_DEHUM_MID), (Ycy.Power, Ycy.State));
-            Assert.Contains("80: 31", Ycy.GetDebugInfo());
-            Assert.Contains("b0: 44", Ycy.GetDebugInfo());
-            Assert.Contains("b4: 3C", Ycy.GetDebugInfo());
-
-            change = Ycy.Duplicate();
-            change.Power = ADevice.DEVICE_POWER_ON;
-            change.State = ADevice.DEVICE_STATE_HEAT;
-            LanFixture.Poll(Ycy, () => Ycy.DevSetting(change));
-            LanFixture.Poll(Ycy);
-            LanFixture.Poll(Ycy);
-            Assert.Equal((ADevice.DEVICE_POWER_ON, ADevice.DEVICE_STATE_HEAT), (Ycy.Power, Ycy.State));
+            void apply(int power, int state)
+            {
+                var change = Ycy.Duplicate();
+                change.Power = power;
+                change.State = state;
+                LanFixture.Poll(Ycy, () => Ycy.DevSetting(change));
+                LanFixture.Poll(Ycy);
+                LanFixture.Poll(Ycy);
+                Assert.Equal((power, state), (Ycy.Power, Ycy.State));
+            }
+            apply(ADevice.DEVICE_POWER_OFF, ADevice.DEVICE_STATE_DEHUM_MID);
+            var info = Ycy.GetDebugInfo();
+            Assert.Contains("80: 31", info);
+            Assert.Contains("b0: 44", info);
+            Assert.Contains("b4: 3C", info);
+            apply(ADevice.DEVICE_POWER_ON, ADevice.DEVICE_STATE_HEAT);
         }
 
         [Fact]
