@@ -20,7 +20,7 @@ namespace AiryRemocon.Tests
                 Config.ReadConfig();
                 Assert.Equal(File.ReadAllText(Config.InstallDir() + "/config.ini"), File.ReadAllText(dir + "/config.ini"));
 
-                File.WriteAllText(dir + "/config.ini", "lan=2\ninterval=7\nmax=3\ndbgserial=1\ntimer=0102\n");
+                File.WriteAllText(dir + "/config.ini", "lan=2\ninterval=7\nmax=3\nfsize=12\ndbgserial=1\ntimer=0102\n");
                 Config.ReadConfig();
                 Assert.Equal((2, 7, 3, true), (Config.LanIndex, Config.Interval, Config.MaxDev, Config.DebugSerial));
                 Assert.Equal(new byte[] { 0x01, 0x02, 0x0F }, Config.DefTimer[0..3]);
@@ -35,7 +35,9 @@ namespace AiryRemocon.Tests
                 Assert.Equal(("000000000001", "リビング", "和室", "d"), (name.Id, name.Name, name.SysaName, name.SysdName));
                 Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
                 Assert.Contains("リビング", Encoding.GetEncoding("shift_jis").GetString(File.ReadAllBytes(dir + "/name.csv")));
-                Assert.Equal((1, 7), (Config.LanIndex, Config.Interval));
+                Assert.Equal((1, 7, 3, 12, true), (Config.LanIndex, Config.Interval, Config.MaxDev, Config.FontSize, Config.DebugSerial));
+                Assert.Contains("max=3", File.ReadAllText(dir + "/config.ini"));
+                Assert.Contains("fsize=12", File.ReadAllText(dir + "/config.ini"));
             }
             finally
             {

@@ -35,6 +35,7 @@ namespace AiryRemocon.Tests
             Assert.Equal(-1, BitConv.ReadS32(new byte[] { 0xFF, 0xFF, 0xFF, 0xFF }));
             Assert.Equal("YC-4043SX", BitConv.ReadAscii(new byte[] { (byte)'Y', (byte)'C', (byte)'-', (byte)'4', (byte)'0', (byte)'4', (byte)'3', (byte)'S', (byte)'X', 0, 0, 0 }));
             Assert.Equal("", BitConv.ReadAscii(new byte[12]));
+            Assert.Equal("YC", BitConv.ReadAscii(new byte[] { (byte)'Y', (byte)'C', (byte)'-', (byte)'4' }, 0, 2));
         }
     }
 }

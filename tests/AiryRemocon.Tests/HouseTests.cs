@@ -144,6 +144,12 @@ namespace AiryRemocon.Tests
             Assert.Equal((Devsys.SYSTEM_STATE_OFF, 25, Devsys.SYSTEM_FLOW_STRING, Devsys.SYSTEM_TIMER_RECOM), (zoneB.State, zoneB.SetTemp, zoneB.Flow, zoneB.TimerMode));
             Assert.Equal((Devsys.SYSTEM_FLOOR_WEAK, Devsys.SYSTEM_SENSOR_ON), (zoneB.FloorMode, zoneB.SensorMode));
             Assert.Equal((Devsys.SYSTEM_STATE_ON, 22, Devsys.SYSTEM_FLOOR_OFF), (Ycy.Sys[0].State, Ycy.Sys[0].SetTemp, Ycy.Sys[0].FloorMode));
+
+            change = Ycy.Duplicate().Sys[1];
+            change.State = Devsys.SYSTEM_STATE_KEEP;
+            LanFixture.Poll(Ycy, () => Ycy.SysSetting(change));
+            LanFixture.Poll(Ycy);
+            Assert.Equal(Devsys.SYSTEM_STATE_KEEP, Ycy.Sys[1].State);
         }
 
         [Fact]

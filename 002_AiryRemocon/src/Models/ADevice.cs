@@ -78,7 +78,7 @@ namespace AiryRemocon.Models
                     if (this.Enl != null)
                     {
                         EnlFrame param = new EnlFrame(this.Enl, 0x61);
-                        Byte[] d = new byte[_vals[0xf0].Length];
+                        Byte[] d = new byte[Math.Max(2, _vals[0xf0].Length)];
                         Array.Copy(_vals[0xf0], d, _vals[0xf0].Length);
                         d[1] = (byte)((outing == DEVICE_OUTING_ON) ? 0x31 : 0x30);
                         param.Epc.Add(new EnlEpc(0xf0, d));
@@ -243,7 +243,7 @@ namespace AiryRemocon.Models
                 Array.Copy(_vals[0xf1], d, _vals[0xf1].Length);
                 if (change.State != _sys[change.Idx].State)
                 {
-                    d[change.ActualIdx * 7] = (byte)((change.State == Devsys.SYSTEM_STATE_ON) ? 0x31 : 0x30);
+                    d[change.ActualIdx * 7] = (byte)((change.State == Devsys.SYSTEM_STATE_ON) ? 0x31 : ((change.State == Devsys.SYSTEM_STATE_KEEP) ? 0x32 : 0x30));
                 }
                 if (change.SetTemp != _sys[change.Idx].SetTemp)
                 {
@@ -379,7 +379,7 @@ namespace AiryRemocon.Models
                         s += "    人感センサありなし設定=" + Convert.ToString(pair.Value[29], 2) + "\n";
                         s += "    D系統ありなし設定=" + convValue(pair.Value[39], 0x30, s14, s14[2])+"\n";
                         s += "    本体製造番号=" + BitConv.ReadAscii(pair.Value, 40, 12) + "\n";
-                        if (Is1801)
+                        if (Is1801 && (61 < pair.Value.Length))
                         {
                             s += "    温水H1-A系統連携先設定=" + convValue(pair.Value[54], 0, s15) + "\n";
                             s += "    温水H1-B系統連携先設定=" + convValue(pair.Value[55], 0, s15) + "\n";

@@ -91,8 +91,8 @@ namespace AiryRemocon.Models
         }
         public static string ReadAscii(byte[] data, int offset = 0, int size = 0)
         {
-            // With offset 0 the whole array is decoded and size is ignored.
-            if (0 != offset)
+            // With offset 0 and size 0 the whole array is decoded.
+            if ((0 != offset) || (0 < size))
             {
                 // Size 0 means everything from offset to the end.
                 int len = 0 < size ? size : (data.Length - offset);

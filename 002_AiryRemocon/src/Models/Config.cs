@@ -72,6 +72,9 @@ namespace AiryRemocon.Models
                 if (! System.IO.Directory.Exists(UserDir()))
                 {
                     System.IO.Directory.CreateDirectory(UserDir());
+                }
+                if (! System.IO.File.Exists(UserDir() + CFG_INI))
+                {
                     System.IO.File.Copy(InstallDir() + CFG_INI, UserDir() + CFG_INI);
                 }
             }
@@ -88,11 +91,13 @@ namespace AiryRemocon.Models
             try
             {
                 Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
+                // 各フィールドを"で囲む（名前の , と " はそのまま読み戻せる）
+                string q(string f) { return "\"" + (f ?? "").Replace("\"", "\"\"") + "\""; }
                 using (var writer = new System.IO.StreamWriter(fileName, false, Encoding.GetEncoding("shift_jis")))
                 {
                     foreach (var name in _names)
                     {
-                        writer.WriteLine(name.Id + "," + name.Name + "," + name.SysaName + "," + name.SysbName + "," + name.SyscName + "," + name.SysdName);
+                        writer.WriteLine(q(name.Id) + "," + q(name.Name) + "," + q(name.SysaName) + "," + q(name.SysbName) + "," + q(name.SyscName) + "," + q(name.SysdName));
                     }
                     writer.Close();
                 }
@@ -196,6 +201,9 @@ namespace AiryRemocon.Models
                 {
                     writer.WriteLine(string.Format("{0}={1}", CFG_LANIDX, _lanIndex));
                     writer.WriteLine(string.Format("{0}={1}", CFG_INTERVAL, _interval));
+                    writer.WriteLine(string.Format("{0}={1}", CFG_MAX, _maxDev));
+                    writer.WriteLine(string.Format("{0}={1}", CFG_FSIZE, _fontSize));
+                    writer.WriteLine(string.Format("{0}={1}", CFG_DBGSERIAL, DebugSerial ? 1 : 0));
                     writer.WriteLine("timer=" + BitConv.Dump(DefTimer));
                     writer.Close();
                 }

@@ -253,7 +253,7 @@ namespace AiryRemocon.Models
             string ret = Ip + " " + Eoj.ToString("x6");
             if (Enable)
             {
-                ret += Location.ToString("x2") + " " + Manufacture.ToString("x6") + " " +
+                ret += " " + Location.ToString("x2") + " " + Manufacture.ToString("x6") + " " +
                     (Product != null ? Product : "-") + " " + (Production != null ? Production : "-");
             }
             return ret;

@@ -52,6 +52,7 @@ namespace AiryRemocon.Models
         /// </summary>
         public void Term()
         {
+            Enl.EnlAddCb -= addCb;
             Controller.Term();
         }
 
@@ -91,43 +92,45 @@ namespace AiryRemocon.Models
             {
                 return;
             }
-            // This limit check is outside the lock, so two callbacks at once can both pass it.
-            if (Config.MaxDev <= DevNum)
-            {
-                return;     // 台数制限を超えていたら追加しない
-            }
-
             lock (_lock)
             {
+                if (Config.MaxDev <= DevNum)
+                {
+                    return;     // 台数制限を超えていたら追加しない
+                }
+
+                // The unit is added to a new array, which replaces _dev only once it is sorted.
+                ADevice[] dev = _dev;
                 int newPos;
-                if (_dev == null)
+                if (dev == null)
                 {
                     newPos = 0;
-                    _dev = new ADevice[newPos + 1];   // new
+                    dev = new ADevice[newPos + 1];   // new
                 }
                 else
                 {
-                    newPos = _dev.Length;
-                    Array.Resize(ref _dev, newPos + 1);   // 1つ要素増やす
+                    newPos = dev.Length;
+                    Array.Resize(ref dev, newPos + 1);   // 1つ要素増やす
                 }
                 // The new unit is appended first, then moved into place by the sort below.
-                _dev[newPos] = new ADevice(enl);
+                dev[newPos] = new ADevice(enl);
 
                 // Enl更新に伴う並び順の入れ替え
-                for (int i = 0; i < _dev.Length - 1; i++)
+                for (int i = 0; i < dev.Length - 1; i++)
                 {
-                    for (int j = _dev.Length - 1; i + 1 <= j; j--)
+                    for (int j = dev.Length - 1; i + 1 <= j; j--)
                     {
                         // Bubble sort swapping only when strictly smaller, so units with equal
                         // Production keep their arrival order.
-                        if (0 > string.Compare(_dev[j].Enl.Production, _dev[j - 1].Enl.Production))
+                        if (0 > string.Compare(dev[j].Enl.Production, dev[j - 1].Enl.Production))
                         {
-                            ADevice r = _dev[j];
-                            _dev[j] = _dev[j - 1];
-                            _dev[j - 1] = r;
+                            ADevice r = dev[j];
+                            dev[j] = dev[j - 1];
+                            dev[j - 1] = r;
                         }
                     }
                 }
+                _dev = dev;
             }
         }
     }

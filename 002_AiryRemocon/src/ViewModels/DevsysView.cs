@@ -352,7 +352,8 @@ namespace AiryRemocon.ViewModels
             NotifyPropertyChanged("Name");
             NotifyPropertyChanged("State");
             NotifyPropertyChanged("StateStr");
-            NotifyPropertyChanged("BaseMode");
+            NotifyPropertyChanged("BaseModeEnablle");
+            NotifyPropertyChanged("BaseModeFontBrush");
             NotifyPropertyChanged("TimerMode");
             NotifyPropertyChanged("TimerModeStr");
             NotifyPropertyChanged("TimerBrush");
@@ -362,6 +363,10 @@ namespace AiryRemocon.ViewModels
             NotifyPropertyChanged("GetTempStr");
             NotifyPropertyChanged("Flow");
             NotifyPropertyChanged("FlowStr");
+            NotifyPropertyChanged("SensorMode");
+            NotifyPropertyChanged("SensorModeStr");
+            NotifyPropertyChanged("SensorModeEnable");
+            NotifyPropertyChanged("SensorModeFontBrush");
             NotifyPropertyChanged("FloorMode");
             NotifyPropertyChanged("FloorModeStr");
             // SetColor rebuilds the brushes from the unit's state. HeaderBrush, BackBrush and

@@ -212,7 +212,7 @@ namespace AiryRemocon.ViewModels
         //おまじないを開始
         private void DebugExecute(ViewBase mv, string param)
         {
-            ((HouseView)mv).DevView[0].Dev.DebugFail();
+            ((HouseView)mv).DevView?[0].Dev.DebugFail();
         }
 
     }

@@ -46,12 +46,13 @@ namespace AiryRemocon.Views
             // Subtract one to turn the exclusive end boundary back into an inclusive slot number;
             // 10:00 gives slot 19.
             this.End = EndHour.SelectedIndex * 2 + EndMin.SelectedIndex - 1;
-            // A reversed range is swapped so Start never exceeds End.
+            // A reversed range is swapped: the end boundary becomes the first slot and the slot
+            // before the start time the last one. An end equal to the start leaves no slot.
             if (this.End < this.Start)
             {
                 int tmp = this.Start;
-                this.Start = this.End;
-                this.End = tmp;
+                this.Start = this.End + 1;
+                this.End = tmp - 1;
             }
         }
     }

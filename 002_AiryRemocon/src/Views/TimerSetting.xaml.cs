@@ -87,7 +87,7 @@ namespace AiryRemocon.Views
             // per slot, so x = 30 past Sel0 gives slot 2.
             var ans = p1 / (p0 / 47.0);
 
-            if( ( ans< 0.0) || (48.0 < ans))
+            if( ( ans< 0.0) || (48.0 <= ans))
             {
                 return -1;
             }
