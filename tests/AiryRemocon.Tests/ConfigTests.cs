@@ -36,8 +36,9 @@ namespace AiryRemocon.Tests
                 Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
                 Assert.Contains("リビング", Encoding.GetEncoding("shift_jis").GetString(File.ReadAllBytes(dir + "/name.csv")));
                 Assert.Equal((1, 7, 3, 12, true), (Config.LanIndex, Config.Interval, Config.MaxDev, Config.FontSize, Config.DebugSerial));
-                Assert.Contains("max=3", File.ReadAllText(dir + "/config.ini"));
-                Assert.Contains("fsize=12", File.ReadAllText(dir + "/config.ini"));
+                var saved = File.ReadAllText(dir + "/config.ini");
+                Assert.Contains("max=3", saved);
+                Assert.Contains("fsize=12", saved);
             }
             finally
             {
