@@ -309,8 +309,8 @@ namespace AiryRemocon.Models
                             int find = _devs.Where(d => (d.Eoj == eoj && d.Id.Equals(eid))).Count();
                             if (find == 0)
                             {
-                                Enl tv = new Enl(frame.Ip, eid, eoj);
-                                _devs.Add(tv);
+                                Enl enl = new Enl(frame.Ip, eid, eoj);
+                                _devs.Add(enl);
                             }
                         }
                     }

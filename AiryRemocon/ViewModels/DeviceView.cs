@@ -447,14 +447,14 @@ namespace AiryRemocon.ViewModels
                 // Default patterns in Config.DefTimer are laid out as 6-byte blocks, with the
                 // State 3 block first and the other block 18 bytes later. Example: no = 2 with
                 // State 3 reads from byte 12; with any other State it reads from byte 30.
-                int seff = no * 6 + ((Dev.State == 3) ? 0 : 18);
+                int defPos = no * 6 + ((Dev.State == 3) ? 0 : 18);
                 // Only the first 6 bytes of the zone's active half are overwritten, so slots 0-47
                 // (6 bytes × 8 bits) are replaced and the remaining 12 bytes of that half are
                 // kept.
-                int sef  = actIdx * 36 + ((Dev.State == 3) ? 0 : 18);
+                int schedPos = actIdx * 36 + ((Dev.State == 3) ? 0 : 18);
                 // The copy writes into Dev.Schedule directly, and the Sel properties read that
                 // array on each get, so the notifications below are enough to repaint.
-                Array.Copy(Config.DefTimer, seff, Dev.Schedule, sef, 6);
+                Array.Copy(Config.DefTimer, defPos, Dev.Schedule, schedPos, 6);
                 // Notifies slots 0 through 48. Only Sel_0 to Sel_47 exist as properties, so the
                 // event for 48 has no binding to refresh.
                 for (int i = 0; i <= 48; i ++) {
@@ -519,8 +519,8 @@ namespace AiryRemocon.ViewModels
             // Each zone owns 36 schedule bytes: bytes 0-17 are read when State is 3, bytes 18-35
             // otherwise. Within a half, slot no is bit no % 8 of byte no / 8. Example: zone 1,
             // State 4, slot 13 gives byte 1*36+18+1 = 55, bit 5.
-            int sef = idx * 36 + ((Dev.State == 3) ? 0 : 18) + no / 8;
-            return (Dev.Schedule[sef] & (1 << (no % 8))) != 0;
+            int schedPos = idx * 36 + ((Dev.State == 3) ? 0 : 18) + no / 8;
+            return (Dev.Schedule[schedPos] & (1 << (no % 8))) != 0;
         }
 
         void setScheduleSel(int idx, int no, bool sel)
@@ -528,13 +528,13 @@ namespace AiryRemocon.ViewModels
             if (idx < 0) return;
             // The byte offset is computed exactly as in getScheduleSel; the two must stay in step
             // or painted slots will not read back.
-            int sef = idx * 36 + ((Dev.State == 3) ? 0 : 18) + no / 8;
+            int schedPos = idx * 36 + ((Dev.State == 3) ? 0 : 18) + no / 8;
             if (sel) {
-                Dev.Schedule[sef] |= (byte)(1 << (no % 8));
+                Dev.Schedule[schedPos] |= (byte)(1 << (no % 8));
             } else {
                 // The mask is cast to byte before the compound assignment, which clears one bit
                 // and leaves the other seven.
-                Dev.Schedule[sef] &= (byte)(~(1 << (no % 8)));
+                Dev.Schedule[schedPos] &= (byte)(~(1 << (no % 8)));
             }
         }
 

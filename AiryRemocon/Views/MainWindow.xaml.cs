@@ -13,34 +13,34 @@ namespace AiryRemocon.Views
     /// </summary>
     public partial class MainWindow : Window
     {
-        private HouseView? HusView { get; set; }
+        private HouseView? HouseView { get; set; }
 
         public MainWindow()
         {
             this.InitializeComponent();
             // The view model is created before any device search runs, so bindings exist even when
             // the network check fails.
-            HusView = new HouseView(this);
-            this.DataContext = HusView;
+            HouseView = new HouseView(this);
+            this.DataContext = HouseView;
             // Search and control building are queued on the dispatcher so the window can be shown
             // first instead of blocking the constructor.
             if (Controller.Initted)
             {
                 this.Dispatcher.BeginInvoke(new Action(() =>
                 {
-                    HusView.Search();
+                    HouseView.Search();
                     // Loops up to House.DevNum while indexing DevView, so both must hold the same
                     // count.
-                    for (int count = 0; count < HusView.House.DevNum; count++)
+                    for (int count = 0; count < HouseView.House.DevNum; count++)
                     {
                         Devinfo info = new Devinfo();
-                        info.DataContext = HusView.DevView[count];
+                        info.DataContext = HouseView.DevView[count];
                         panel.Children.Add(info);
                         // Zone controls nest inside their device control, in SysNum order.
-                        for(int sys = 0; sys < HusView.House.Dev[count].SysNum; sys++)
+                        for(int sys = 0; sys < HouseView.House.Dev[count].SysNum; sys++)
                         {
                             SysInfo infoSys = new SysInfo();
-                            infoSys.DataContext = HusView.DevView[count].SysView[sys];
+                            infoSys.DataContext = HouseView.DevView[count].SysView[sys];
                             info.panel.Children.Add(infoSys);
                         }
                     }
@@ -67,8 +67,8 @@ namespace AiryRemocon.Views
 
         private void Window_Closed(object sender, EventArgs e)
         {
-            // Closed runs only after construction, so HusView is set here.
-            HusView!.Term();
+            // Closed runs only after construction, so HouseView is set here.
+            HouseView!.Term();
         }
     }
 }

@@ -42,10 +42,10 @@ namespace AiryRemocon.Views
                 color = "b";
             else
                 color = "g";
-            var Uri = "pack://application:,,,/Resources/temp_" + color + ".png";
-            var Uri2 = "pack://application:,,,/Resources/temp_" + color + "_scale.png";
-            TempBase.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri(Uri));
-            TempScale.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri(Uri2));
+            var uri = "pack://application:,,,/Resources/temp_" + color + ".png";
+            var scaleUri = "pack://application:,,,/Resources/temp_" + color + "_scale.png";
+            TempBase.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri(uri));
+            TempScale.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri(scaleUri));
             if (value < TEMP_MIN) value = TEMP_MIN;
             if (TEMP_MAX < value) value = TEMP_MAX;
             // Integer arithmetic: 25 gives (25-5)*65/40 = 32, truncated from 32.5.

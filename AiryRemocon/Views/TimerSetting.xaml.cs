@@ -79,8 +79,8 @@ namespace AiryRemocon.Views
         private int getIdx( Point p )
         {
             var t0 = Sel0.TranslatePoint(new Point(0, 0), this);
-            var t48 = Sel47.TranslatePoint(new Point(0, 0), this);
-            var p0 = t48.X - t0.X;
+            var t47 = Sel47.TranslatePoint(new Point(0, 0), this);
+            var p0 = t47.X - t0.X;
             var p1 = (p.X - t0.X);
 
             // Sel0 to Sel47 spans 47 slot widths. With rows 576 px wide that is 564 / 47 = 12 px
