@@ -257,7 +257,7 @@ namespace AiryRemocon.Models
                 {
                     // Changing the timer mode clears the on/off timer byte, so only off or
                     // recommended can be set from here.
-                    d[change.ActualIdx * 7 + 3] = (byte)(0x30);
+                    d[change.ActualIdx * 7 + 3] = 0x30;
                     d[change.ActualIdx * 7 + 6] = (byte)((change.TimerMode == Devsys.SYSTEM_TIMER_RECOM) ? 0x31 : 0x30);
                 }
                 if (Is1801 && (change.FloorMode != _sys[change.Idx].FloorMode))
@@ -665,10 +665,10 @@ namespace AiryRemocon.Models
                         // The copy length is capped by the declared size, the actual data and one
                         // half of Schedule. A short reply fills only the front and keeps the older
                         // tail.
-                        Array.Copy(e.Edt, 0, this.Schedule, 0, Math.Min(Math.Min((int)e.Pdc, e.Edt.Length), TIMER_SIZE));
+                        Array.Copy(e.Edt, 0, this.Schedule, 0, Math.Min(Math.Min(e.Pdc, e.Edt.Length), TIMER_SIZE));
                         break;
                     case 0xf5:
-                        Array.Copy(e.Edt, 0, this.Schedule, TIMER_SIZE, Math.Min(Math.Min((int)e.Pdc, e.Edt.Length), TIMER_SIZE));
+                        Array.Copy(e.Edt, 0, this.Schedule, TIMER_SIZE, Math.Min(Math.Min(e.Pdc, e.Edt.Length), TIMER_SIZE));
                         break;
                     case 0xfa:
                         for (int i = 0; i < this.SysNum; ++i)

@@ -72,7 +72,7 @@ namespace AiryRemocon.Models
             }
             // The first byte is shifted as UInt32 so the high byte is kept, e.g. {0x05,0xFF,0x01}
             // gives 0x05FF01.
-            return (UInt32)(((UInt32)data[offset] << 16) + ((UInt32)data[offset + 1] << 8) + (data[offset + 2]));
+            return ((UInt32)data[offset] << 16) + ((UInt32)data[offset + 1] << 8) + data[offset + 2];
         }
 
         public static UInt32 Read32(byte[] data, int offset = 0)
@@ -81,7 +81,7 @@ namespace AiryRemocon.Models
             {
                 throw new SystemException("invalid data");
             }
-            return (UInt32)(((UInt32)data[offset] << 24) + ((UInt32)data[offset + 1] << 16) + ((UInt32)data[offset + 2] << 8) + (data[offset + 3]));
+            return ((UInt32)data[offset] << 24) + ((UInt32)data[offset + 1] << 16) + ((UInt32)data[offset + 2] << 8) + data[offset + 3];
         }
         public static Int32 ReadS32(byte[] data, int offset = 0)
         {

@@ -171,7 +171,7 @@ namespace AiryRemocon.Models
                         if (keyval[0].Equals(CFG_INTERVAL)) _interval = Int32.Parse(keyval[1]);
                         if (keyval[0].Equals(CFG_MAX)) _maxDev = Int32.Parse(keyval[1]);
                         if (keyval[0].Equals(CFG_FSIZE)) _fontSize = Int32.Parse(keyval[1]);
-                        if (keyval[0].Equals(CFG_DBGSERIAL)) DebugSerial = (keyval[1] == "1") ? true : false;
+                        if (keyval[0].Equals(CFG_DBGSERIAL)) DebugSerial = keyval[1] == "1";
                         if (keyval[0].Equals(CFG_TIMER))
                         {
                             for (int i = 0; i < (keyval[1].Length/2); i++)

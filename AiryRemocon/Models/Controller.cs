@@ -53,7 +53,6 @@ namespace AiryRemocon.Models
             _ownIP = ipList[nidx];
             _udpClient = new UdpClient(AddressFamily.InterNetwork);
             IPAddress group = IPAddress.Parse(Enl.IPV4_MULTICAST);
-            IPEndPoint localEp = new IPEndPoint(group, Enl.PORT);
 
             _udpClient.Client.Bind(new IPEndPoint(IPAddress.Parse(_ownIP), Enl.PORT));  // _ownIP
             _udpClient.JoinMulticastGroup(group, IPAddress.Parse(_ownIP));
@@ -302,7 +301,7 @@ namespace AiryRemocon.Models
                     {
                         string eid = BitConv.Dump(frame.Epc[1].Edt);
                         byte[] instList = frame.Epc[0].Edt;
-                        int num = ((instList != null) && (0 < instList.Length)) ? Math.Min((int)instList[0], (instList.Length - 1) / 3) : 0;
+                        int num = ((instList != null) && (0 < instList.Length)) ? Math.Min(instList[0], (instList.Length - 1) / 3) : 0;
                         for (int i = 0; i < num; i++)
                         {
                             uint eoj = BitConv.Read24(frame.Epc[0].Edt, 1 + (i * 3));

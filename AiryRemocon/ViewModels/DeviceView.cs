@@ -354,7 +354,7 @@ namespace AiryRemocon.ViewModels
 
             // Subscribing ties this view's lifetime to dev. The dialog copies made from
             // Dev.Duplicate() subscribe to the duplicate, not to the live device.
-            dev.UpdateValCb += new ADevice.UpdateCb(updateCb);
+            dev.UpdateValCb += updateCb;
 
             SetColor(Dev.State);
             // SysView is left null when SysNum is 0, and SetName and the State setter then loop

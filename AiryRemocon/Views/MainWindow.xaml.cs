@@ -13,7 +13,7 @@ namespace AiryRemocon.Views
     /// </summary>
     public partial class MainWindow : Window
     {
-        private HouseView? HouseView { get; set; }
+        private HouseView HouseView { get; set; }
 
         public MainWindow()
         {
@@ -68,7 +68,7 @@ namespace AiryRemocon.Views
         private void Window_Closed(object sender, EventArgs e)
         {
             // Closed runs only after construction, so HouseView is set here.
-            HouseView!.Term();
+            HouseView.Term();
         }
     }
 }

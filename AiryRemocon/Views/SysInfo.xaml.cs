@@ -50,12 +50,12 @@ namespace AiryRemocon.Views
             if (TEMP_MAX < value) value = TEMP_MAX;
             // Integer arithmetic: 25 gives (25-5)*65/40 = 32, truncated from 32.5.
             var len = (value - TEMP_MIN) * HEIGHT_MAX / (TEMP_MAX - TEMP_MIN);
-            TempScale!.Height = len;
-            var margin = TempScale!.Margin;
+            TempScale.Height = len;
+            var margin = TempScale.Margin;
             // The bar is top-aligned, so a top margin of 65 minus its height anchors it to the
             // gauge's bottom.
             margin.Top = HEIGHT_MAX - len;
-            TempScale!.Margin = margin;
+            TempScale.Margin = margin;
         }
     }
 }
