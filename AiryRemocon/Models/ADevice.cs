@@ -41,7 +41,7 @@ namespace AiryRemocon.Models
         public int SysNum { get {
                 // A device with no zone table reports 0 zones. Otherwise the count depends only on
                 // Is1801, not on how many zones are mapped.
-                if (_sys != null) { return Is1801 ? 4 : 3; }
+                if (_sys != null) { return Is1801 ? _sysnumMax : 3; }
                 return 0;
             }
         }
@@ -77,11 +77,11 @@ namespace AiryRemocon.Models
                     outing = value;
                     if (this.Enl != null)
                     {
-                        EnlFrame param = new EnlFrame(this.Enl, 0x61);
-                        Byte[] d = new byte[Math.Max(2, _vals[0xf0].Length)];
-                        Array.Copy(_vals[0xf0], d, _vals[0xf0].Length);
+                        EnlFrame param = new EnlFrame(this.Enl, Enl.ESV_SetC);
+                        Byte[] d = new byte[Math.Max(2, _vals[Enl.EPC_AIRCON_SYSTEM_COMMON].Length)];
+                        Array.Copy(_vals[Enl.EPC_AIRCON_SYSTEM_COMMON], d, _vals[Enl.EPC_AIRCON_SYSTEM_COMMON].Length);
                         d[1] = (byte)((outing == DEVICE_OUTING_ON) ? 0x31 : 0x30);
-                        param.Epc.Add(new EnlEpc(0xf0, d));
+                        param.Epc.Add(new EnlEpc(Enl.EPC_AIRCON_SYSTEM_COMMON, d));
                         Controller.SendFrame(param);
                     }
                 }
@@ -105,10 +105,10 @@ namespace AiryRemocon.Models
             this.Enl.EnlRecvCb += ReceiveCb;
             this.ReadName();
 
-            EnlFrame param = new EnlFrame(enl, 0x62);
-            param.Epc.Add(new EnlEpc(0xf2, (Byte[])null));
-            param.Epc.Add(new EnlEpc(0xf4, (Byte[])null));
-            param.Epc.Add(new EnlEpc(0xf5, (Byte[])null));
+            EnlFrame param = new EnlFrame(enl, Enl.ESV_Get);
+            param.Epc.Add(new EnlEpc(Enl.EPC_AIRCON_INITIAL));
+            param.Epc.Add(new EnlEpc(Enl.EPC_AIRCON_TIMER1));
+            param.Epc.Add(new EnlEpc(Enl.EPC_AIRCON_TIMER2));
             Controller.SendFrame(param);
         }
 
@@ -153,19 +153,19 @@ namespace AiryRemocon.Models
 
             if (this._updateCount++ < 3)
             {
-                EnlFrame param = new EnlFrame(this.Enl, 0x62);
-                param.Epc.Add(new EnlEpc(0x80, (Byte[])null));
-                param.Epc.Add(new EnlEpc(0x88, (Byte[])null));
-                param.Epc.Add(new EnlEpc(0x86, (Byte[])null));
-                param.Epc.Add(new EnlEpc(0xb0, (Byte[])null));
-                param.Epc.Add(new EnlEpc(0xb4, (Byte[])null));
-                param.Epc.Add(new EnlEpc(0xbe, (Byte[])null));
-                param.Epc.Add(new EnlEpc(0xf0, (Byte[])null));
-                param.Epc.Add(new EnlEpc(0xf1, (Byte[])null));
-                param.Epc.Add(new EnlEpc(0xf3, (Byte[])null));
-                param.Epc.Add(new EnlEpc(0xfa, (Byte[])null));
-                param.Epc.Add(new EnlEpc(0xf4, (Byte[])null));
-                param.Epc.Add(new EnlEpc(0xf5, (Byte[])null));
+                EnlFrame param = new EnlFrame(this.Enl, Enl.ESV_Get);
+                param.Epc.Add(new EnlEpc(Enl.EPC_SUPER_OPERATING_STATUS));
+                param.Epc.Add(new EnlEpc(Enl.EPC_SUPER_FAIL_STATUS));
+                param.Epc.Add(new EnlEpc(Enl.EPC_SUPER_MANUFACTURE_SPECIFIC_ERROR_CODE));
+                param.Epc.Add(new EnlEpc(Enl.EPC_AIRCON_OPERATION_MODE));
+                param.Epc.Add(new EnlEpc(Enl.EPC_AIRCON_RELATIVE));
+                param.Epc.Add(new EnlEpc(Enl.EPC_AIRCON_OUTERN_TEMP));
+                param.Epc.Add(new EnlEpc(Enl.EPC_AIRCON_SYSTEM_COMMON));
+                param.Epc.Add(new EnlEpc(Enl.EPC_AIRCON_SYSTEM));
+                param.Epc.Add(new EnlEpc(Enl.EPC_AIRCON_USER_INITIAL));
+                param.Epc.Add(new EnlEpc(Enl.EPC_AIRCON_MISC_INFO));
+                param.Epc.Add(new EnlEpc(Enl.EPC_AIRCON_TIMER1));
+                param.Epc.Add(new EnlEpc(Enl.EPC_AIRCON_TIMER2));
                 Controller.SendFrame(param);
             }
             else
@@ -183,18 +183,18 @@ namespace AiryRemocon.Models
             {
                 if (change.Power != this.Power)
                 {
-                    EnlFrame param = new EnlFrame(this.Enl, 0x61);
+                    EnlFrame param = new EnlFrame(this.Enl, Enl.ESV_SetC);
                     // On the wire, 0x30 means on and 0x31 means off. Only fields that differ from
                     // the current ones are sent.
                     Byte[] d = new byte[]{(byte)((change.Power == DEVICE_POWER_ON)?0x30:0x31)};
-                    param.Epc.Add(new EnlEpc(0x80, d));
+                    param.Epc.Add(new EnlEpc(Enl.EPC_SUPER_OPERATING_STATUS, d));
                     Controller.SendFrame(param);
                 }
                 if (change.State != this.State)
                 {
-                    EnlFrame param = new EnlFrame(this.Enl, 0x61);
+                    EnlFrame param = new EnlFrame(this.Enl, Enl.ESV_SetC);
                     Byte[] d = new byte[] { (byte)((change.State == DEVICE_STATE_HEAT) ? 0x43 : ((change.State == DEVICE_STATE_COOL) ? 0x42 : 0x44)) };
-                    param.Epc.Add(new EnlEpc(0xb0, d));
+                    param.Epc.Add(new EnlEpc(Enl.EPC_AIRCON_OPERATION_MODE, d));
                     // The dehumidify level goes in the same frame as the mode: 0x46, 0x3C or 0x32
                     // for weak, mid and strong.
                     if (DEVICE_STATE_DEHUM_WEAK <= change.State)
@@ -203,7 +203,7 @@ namespace AiryRemocon.Models
                             (change.State == DEVICE_STATE_DEHUM_WEAK) ? 0x46 : (
                             (change.State == DEVICE_STATE_DEHUM_MID) ? 0x3C : 0x32)
                             ) };
-                        param.Epc.Add(new EnlEpc(0xb4, d));
+                        param.Epc.Add(new EnlEpc(Enl.EPC_AIRCON_RELATIVE, d));
                     }
                     Controller.SendFrame(param);
                 }
@@ -218,15 +218,15 @@ namespace AiryRemocon.Models
         {
             if (this.Enl != null)
             {
-                EnlFrame param = new EnlFrame(this.Enl, 0x61);
+                EnlFrame param = new EnlFrame(this.Enl, Enl.ESV_SetC);
                 Byte[] d = new Byte[TIMER_SIZE];
                 // change.Schedule must hold 2*TIMER_SIZE bytes, and its halves go out as 0xf4 and
                 // 0xf5.
                 Array.Copy(change.Schedule, 0, d, 0, TIMER_SIZE);
-                param.Epc.Add(new EnlEpc(0xf4, d));
+                param.Epc.Add(new EnlEpc(Enl.EPC_AIRCON_TIMER1, d));
                 d = new Byte[TIMER_SIZE];
                 Array.Copy(change.Schedule, TIMER_SIZE, d, 0, TIMER_SIZE);
-                param.Epc.Add(new EnlEpc(0xf5, d));
+                param.Epc.Add(new EnlEpc(Enl.EPC_AIRCON_TIMER2, d));
                 Controller.SendFrame(param);
             }
         }
@@ -237,10 +237,10 @@ namespace AiryRemocon.Models
             // _sys[Idx], and the slot written is ActualIdx*7.
             if ((this.Enl != null) && (0 <= change.ActualIdx))
             {
-                EnlFrame param = new EnlFrame(this.Enl, 0x61);
+                EnlFrame param = new EnlFrame(this.Enl, Enl.ESV_SetC);
 
-                Byte[] d = new Byte[_vals[0xf1].Length];
-                Array.Copy(_vals[0xf1], d, _vals[0xf1].Length);
+                Byte[] d = new Byte[_vals[Enl.EPC_AIRCON_SYSTEM].Length];
+                Array.Copy(_vals[Enl.EPC_AIRCON_SYSTEM], d, _vals[Enl.EPC_AIRCON_SYSTEM].Length);
                 if (change.State != _sys[change.Idx].State)
                 {
                     d[change.ActualIdx * 7] = (byte)((change.State == Devsys.SYSTEM_STATE_ON) ? 0x31 : ((change.State == Devsys.SYSTEM_STATE_KEEP) ? 0x32 : 0x30));
@@ -265,19 +265,19 @@ namespace AiryRemocon.Models
                     d[28 + change.ActualIdx] = (byte)((change.FloorMode == Devsys.SYSTEM_FLOOR_OFF) ? 0x40 : ((change.FloorMode == Devsys.SYSTEM_FLOOR_WEAK) ? 0x41 : ((change.FloorMode == Devsys.SYSTEM_FLOOR_MIDDLE) ? 0x42 : 0x43)));
                 }
 
-                param.Epc.Add(new EnlEpc(0xf1, d));
+                param.Epc.Add(new EnlEpc(Enl.EPC_AIRCON_SYSTEM, d));
                 Controller.SendFrame(param);
                 
                 // The sensor flag lives in 0xf3 at 27+slot and goes in a separate frame, after the
                 // 0xf1 frame.
                 if (change.SensorMode != _sys[change.Idx].SensorMode)
                 {
-                    param = new EnlFrame(this.Enl, 0x61);
+                    param = new EnlFrame(this.Enl, Enl.ESV_SetC);
 
-                    d = new Byte[_vals[0xf3].Length];
-                    Array.Copy(_vals[0xf3], d, _vals[0xf3].Length);
+                    d = new Byte[_vals[Enl.EPC_AIRCON_USER_INITIAL].Length];
+                    Array.Copy(_vals[Enl.EPC_AIRCON_USER_INITIAL], d, _vals[Enl.EPC_AIRCON_USER_INITIAL].Length);
                     d[27 + change.ActualIdx] = (byte)((change.SensorMode == Devsys.SYSTEM_SENSOR_ON) ? 0x31 : 0x30);
-                    param.Epc.Add(new EnlEpc(0xf3, d));
+                    param.Epc.Add(new EnlEpc(Enl.EPC_AIRCON_USER_INITIAL, d));
                     Controller.SendFrame(param);
                 }
             }
@@ -306,31 +306,31 @@ namespace AiryRemocon.Models
 
                 switch (pair.Key)
                 {
-                    case 0x80:
+                    case Enl.EPC_SUPER_OPERATING_STATUS:
                         String[] s1 = { "ON", "OFF" };
                         s += "    動作状態=" + convValue(pair.Value[0], 0x30, s1);
                         break;
-                    case 0x88:
+                    case Enl.EPC_SUPER_FAIL_STATUS:
                         String[] s2 = { "異常発生有", "異常発生無" };
                         s += "    異常発生状態=" + convValue(pair.Value[0], 0x41, s2);
                         break;
-                    case 0xb0:
+                    case Enl.EPC_AIRCON_OPERATION_MODE:
                         String[] s3 = { "その他", "自動", "冷房", "暖房", "除湿", "送風" };
                         s += "    運転モード設定=" + convValue(pair.Value[0], 0x40, s3);
                         break;
-                    case 0xb4:
+                    case Enl.EPC_AIRCON_RELATIVE:
                         s += "    除湿モード時相対湿度設定値=" + String.Format("{0}", pair.Value[0])+"\n";
                         break;
-                    case 0xbe:
+                    case Enl.EPC_AIRCON_OUTERN_TEMP:
                         s += "    外気温計測値=" + String.Format("{0}", BitConv.ReadS8(pair.Value, 0))+"\n";
                         break;
-                    case 0xf0:
+                    case Enl.EPC_AIRCON_SYSTEM_COMMON:
                         String[] s4 = { "OFF", "弱", "強" };
                         String[] s5 = { "OFF", "おでかけ" };
                         s += "    送風設定=" + convValue(pair.Value[0], 0x30, s4)+"\n";
                         s += "    おでかけ設定=" + convValue(pair.Value[1], 0x30, s5);
                         break;
-                    case 0xf1:
+                    case Enl.EPC_AIRCON_SYSTEM:
                         String[] s6 = { "OFF", "通常", "キープ" };
                         String[] s7 = { "弱", "強", "自動" };
                         String[] s8 = { "OFF", "入タイマー予約", "切タイマー予約" };
@@ -364,7 +364,7 @@ namespace AiryRemocon.Models
                             s += "    D系統床温度設定=" + convValue(pair.Value[31], 0x40, s10)+"\n";
                         }
                         break;
-                    case 0xf2:
+                    case Enl.EPC_AIRCON_INITIAL:
                         String[] s11 = { "0FF", "Ab", "AC", "bC", "AbC", "Ad", "bd", "Cd", "Abd", "ACd", "bCd", "AbCd" };
                         String[] s12 = { "0FF", "UF", "A2", "A4", "C1", "C2" };
                         String[] s13 = { "b", "Ab", "bC", "AbC", "A", "C", "AC", "Ad", "bd", "Cd", "Abd", "ACd", "bCd統合", "AbCd" };
@@ -391,14 +391,14 @@ namespace AiryRemocon.Models
                             s += "    温水H2-D系統連携先設定=" + convValue(pair.Value[61], 0, s15) + "\n";
                         }
                         break;
-                    case 0xf3:
+                    case Enl.EPC_AIRCON_USER_INITIAL:
                         String[] s16 = { "なし", "あり" };
                         s += "    A系統キープ運転ありなし設定=" + convValue(pair.Value[0], 0x30, s16);
                         s += "    B系統キープ運転ありなし設定=" + convValue(pair.Value[5], 0x30, s16);
                         s += "    C系統キープ運転ありなし設定=" + convValue(pair.Value[10], 0x30, s16);
                         s += "    D系統キープ運転ありなし設定=" + convValue(pair.Value[15], 0x30, s16);
                         break;
-                    case 0xfa:
+                    case Enl.EPC_AIRCON_MISC_INFO:
                         s += "    A系統測定温度=" + String.Format("{0}", BitConv.ReadS8(pair.Value, 0)) + "\n";
                         s += "    B系統測定温度=" + String.Format("{0}", BitConv.ReadS8(pair.Value, 1)) + "\n";
                         s += "    C系統測定温度=" + String.Format("{0}", BitConv.ReadS8(pair.Value, 2)) + "\n";
@@ -448,7 +448,7 @@ namespace AiryRemocon.Models
             // The zone layout from 0xf2 must be built before the loop below, because the 0xf1,
             // 0xf3 and 0xfa cases read _sys. It is built only once: a later 0xf2 does not rebuild
             // the zones.
-            var list = from e in epc where (e.Epc == 0xf2) && (e.Pdc != 0) && (e.Edt != null) && (0 < e.Edt.Length) select e;
+            var list = from e in epc where (e.Epc == Enl.EPC_AIRCON_INITIAL) && (e.Pdc != 0) && (e.Edt != null) && (0 < e.Edt.Length) select e;
             if ((_sys == null) && (0 < list.Count())){
                 this.initDevice(list.First<EnlEpc>());
             }
@@ -457,7 +457,7 @@ namespace AiryRemocon.Models
             // ever stored, the lookup throws and runMode stays 0, leaving the state at
             // DEVICE_STATE_DISABLE.
             byte runMode = 0;
-            var list1 = from e in epc where (e.Epc == 0xb4) && (e.Pdc != 0) && (e.Edt != null) && (0 < e.Edt.Length) select e;
+            var list1 = from e in epc where (e.Epc == Enl.EPC_AIRCON_RELATIVE) && (e.Pdc != 0) && (e.Edt != null) && (0 < e.Edt.Length) select e;
             if (0 < list1.Count())
             {
                 runMode = list1.First<EnlEpc>().Edt[0];
@@ -466,7 +466,7 @@ namespace AiryRemocon.Models
             {
                 try
                 {
-                    runMode = this._vals[0xb4][0];
+                    runMode = this._vals[Enl.EPC_AIRCON_RELATIVE][0];
                 }
                 catch (Exception)
                 {
@@ -481,15 +481,15 @@ namespace AiryRemocon.Models
                 this._vals[e.Epc] = e.Edt;
                 switch (e.Epc)
                 {
-                    case 0x80:
+                    case Enl.EPC_SUPER_OPERATING_STATUS:
                         // The device reports 0x30 for on and anything else for off. The backing
                         // field is written directly, so a reply never loops back into a send.
                         this.power = (e.Edt[0] == 0x30) ? DEVICE_POWER_ON : DEVICE_POWER_OFF;
                         break;
-                    case 0x88:
+                    case Enl.EPC_SUPER_FAIL_STATUS:
                         alarm = (e.Edt[0] == 0x41);
                         break;
-                    case 0x86:
+                    case Enl.EPC_SUPER_MANUFACTURE_SPECIFIC_ERROR_CODE:
                         // The error text is taken only when 0x88 has already set alarm in this
                         // same frame, so 0x88 must come before 0x86 in the request list.
                         if ((e.Edt[0] == 0x03) && alarm)
@@ -497,7 +497,7 @@ namespace AiryRemocon.Models
                             err = BitConv.ReadAscii(e.Edt, 4);
                         }
                         break;
-                    case 0xb0:
+                    case Enl.EPC_AIRCON_OPERATION_MODE:
                         // An operating mode that maps to nothing known, or a dehumidify level that
                         // matches none of the three, leaves the state at DEVICE_STATE_DISABLE.
                         this.state = DEVICE_STATE_DISABLE;
@@ -525,7 +525,7 @@ namespace AiryRemocon.Models
                                 break;
                         }
                         break;
-                    case 0xb4:
+                    case Enl.EPC_AIRCON_RELATIVE:
                         // The level only refines the state when the device is already in a
                         // dehumidify state, so a 0xb4 reply never turns cool or heat into
                         // dehumidify.
@@ -545,7 +545,7 @@ namespace AiryRemocon.Models
                             }
                         }
                         break;
-                    case 0xbe:
+                    case Enl.EPC_AIRCON_OUTERN_TEMP:
                         if (this.power == DEVICE_POWER_ON)
                         {
                             this.OutTemp = BitConv.ReadS8(e.Edt, 0);
@@ -553,10 +553,10 @@ namespace AiryRemocon.Models
                         else
                         {
                             // With the power off, OutTemp is forced to -56 in place of a reading.
-                            this.OutTemp = -56;
+                            this.OutTemp = Enl.EPC_AIRCON_OUTERN_TEMP_DEFAULT;
                         }
                         break;
-                    case 0xf0:
+                    case Enl.EPC_AIRCON_SYSTEM_COMMON:
                         // Only the second byte holds the away flag. A one-byte reply leaves outing
                         // unchanged.
                         if (1 < e.Edt.Length)
@@ -564,7 +564,7 @@ namespace AiryRemocon.Models
                             this.outing = (e.Edt[1] == 0x31) ? DEVICE_OUTING_ON : DEVICE_OUTING_OFF;
                         }
                         break;
-                    case 0xf1:
+                    case Enl.EPC_AIRCON_SYSTEM:
                         // Each wire slot i takes 7 bytes starting at 7*i. It updates only the zone
                         // whose ActualIdx is i, so slots for absent or merged zones are ignored.
                         // For example, slot 2 covers bytes 14 to 20.
@@ -577,9 +577,8 @@ namespace AiryRemocon.Models
                                 switch (e.Edt[7 * i])
                                 {
                                     case 0x30:
-                                        // 0x30 maps to state 1 directly rather than to a named
-                                        // constant. Unknown values fall to 0.
-                                        dtmp.State = 1;
+                                        // Unknown values fall to SYSTEM_STATE_DISABLE.
+                                        dtmp.State = Devsys.SYSTEM_STATE_OFF;
                                         break;
                                     case 0x31:
                                         dtmp.State = Devsys.SYSTEM_STATE_ON;
@@ -588,7 +587,7 @@ namespace AiryRemocon.Models
                                         dtmp.State = Devsys.SYSTEM_STATE_KEEP;
                                         break;
                                     default:
-                                        dtmp.State = 0;
+                                        dtmp.State = Devsys.SYSTEM_STATE_DISABLE;
                                         break;
                                 }
                                 dtmp.SetTemp = e.Edt[7 * i + 1];
@@ -650,7 +649,7 @@ namespace AiryRemocon.Models
                             }
                         }
                         break;
-                    case 0xf3:
+                    case Enl.EPC_AIRCON_USER_INITIAL:
                         for (int i = 0; i < this.SysNum; ++i)
                         {
                             var list3 = from s in _sys where s.ActualIdx == i select s;
@@ -661,16 +660,16 @@ namespace AiryRemocon.Models
                             }
                         }
                         break;
-                    case 0xf4:
+                    case Enl.EPC_AIRCON_TIMER1:
                         // The copy length is capped by the declared size, the actual data and one
                         // half of Schedule. A short reply fills only the front and keeps the older
                         // tail.
                         Array.Copy(e.Edt, 0, this.Schedule, 0, Math.Min(Math.Min(e.Pdc, e.Edt.Length), TIMER_SIZE));
                         break;
-                    case 0xf5:
+                    case Enl.EPC_AIRCON_TIMER2:
                         Array.Copy(e.Edt, 0, this.Schedule, TIMER_SIZE, Math.Min(Math.Min(e.Pdc, e.Edt.Length), TIMER_SIZE));
                         break;
-                    case 0xfa:
+                    case Enl.EPC_AIRCON_MISC_INFO:
                         for (int i = 0; i < this.SysNum; ++i)
                         {
                             var list3 = from s in _sys where s.ActualIdx == i select s;
@@ -717,8 +716,8 @@ namespace AiryRemocon.Models
 
             // Four Devsys always exist, so index lookups on _sys never go out of range. ActualIdx
             // -1 marks a zone with no wire slot, and SysSetting skips those.
-            this._sys = new Devsys[4];
-            for (int i = 0; i < 4; ++i)
+            this._sys = new Devsys[_sysnumMax];
+            for (int i = 0; i < _sysnumMax; ++i)
             {
                 _sys[i] = new Devsys(this);
                 _sys[i].Idx = i;
@@ -771,7 +770,7 @@ namespace AiryRemocon.Models
             }
             // A zone whose outlet byte at 1+i is 0x30 is dropped again. 0x31 sets BaseMode on that
             // zone.
-            for (int i = 0; i < 4; ++i)
+            for (int i = 0; i < _sysnumMax; ++i)
             {
                 var list = from s in _sys where s.ActualIdx == i select s;
                 if ((0 < list.Count()) && (1 + i < epc.Edt.Length))
@@ -797,9 +796,9 @@ namespace AiryRemocon.Models
             this.outing = -1;
             if (_sys != null)
             {
-                for (int i = 0; i < 4; ++i)
+                for (int i = 0; i < _sysnumMax; ++i)
                 {
-                    _sys[i].State = 0;
+                    _sys[i].State = Devsys.SYSTEM_STATE_DISABLE;
                 }
             }
         }

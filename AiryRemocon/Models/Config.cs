@@ -204,7 +204,7 @@ namespace AiryRemocon.Models
                     writer.WriteLine(string.Format("{0}={1}", CFG_MAX, _maxDev));
                     writer.WriteLine(string.Format("{0}={1}", CFG_FSIZE, _fontSize));
                     writer.WriteLine(string.Format("{0}={1}", CFG_DBGSERIAL, DebugSerial ? 1 : 0));
-                    writer.WriteLine("timer=" + BitConv.Dump(DefTimer));
+                    writer.WriteLine(string.Format("{0}={1}", CFG_TIMER, BitConv.Dump(DefTimer)));
                     writer.Close();
                 }
             }

@@ -48,7 +48,7 @@ namespace AiryRemocon.Models
         /// </summary>
         /// <param name="enl"></param>
         /// <param name="esv"></param>
-        public EnlFrame(Enl enl, byte esv = 0x62)
+        public EnlFrame(Enl enl, byte esv = Enl.ESV_Get)
         {
             // When enl.Enable is false every field keeps its default: Send false, Ip null, Tid 0,
             // Esv 0.
@@ -107,7 +107,7 @@ namespace AiryRemocon.Models
 
             // A short or wrong-header frame leaves Tid, Seoj and Deoj at zero and Esv at 0x00,
             // which callers can test for.
-            if (frame == null || frame.Length < 12 || BitConv.Read16(frame) != 0x1081)
+            if (frame == null || frame.Length < 12 || BitConv.Read16(frame) != Enl.HEADER)
             {
                 return;     // ヘッダ不正はリトライ待ち
             }

@@ -87,7 +87,7 @@ namespace AiryRemocon.Models
             // Only exact, case-sensitive model-name matches are accepted.
             var conn = Products.Where(p => enl.Product.Equals(p));
             if (!enl.IsAircon() ||                      // エアコンではない、　Lorvolin社製ではない、　対象製品番号ではない
-                enl.Manufacture != 0x88 ||              // 〃
+                enl.Manufacture != Enl.MANIFACTURE_VELRINEX ||   // 〃
                 0 == conn.Count())                      // 〃 
             {
                 return;

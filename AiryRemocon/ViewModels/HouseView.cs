@@ -31,7 +31,7 @@ namespace AiryRemocon.ViewModels
                 {
                     for (int i = 0; i < DevView.Length; i++)
                     {
-                        if (-56 < DevView[i].OutTemp)
+                        if (Enl.EPC_AIRCON_OUTERN_TEMP_DEFAULT < DevView[i].OutTemp)
                             return DevView[i].OutTempStr;
                     }
                 }
