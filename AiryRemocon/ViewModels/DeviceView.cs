@@ -58,11 +58,11 @@ namespace AiryRemocon.ViewModels
         /// State 1 with a fault code shows the off-table label followed by the code, whatever the
         /// power value.
         /// </summary>
-        public string StateStr { get { if (Dev.State == 1 && FailCode != null) return StateOffName[Dev.State] + ' ' + FailCode;
+        public string StateStr { get { if (Dev.State == ADevice.DEVICE_STATE_FAIL && FailCode != null) return StateOffName[Dev.State] + ' ' + FailCode;
                                        // Power is 1 for ON, and that picks the longer labels that
                                        // end in 運転中. Both tables need an entry for every State
                                        // from 0 to 7.
-                                       if (Dev.Power  == 1) return StateOnName[Dev.State];
+                                       if (Dev.Power == ADevice.DEVICE_POWER_ON) return StateOnName[Dev.State];
                                        return StateOffName[Dev.State]; }
                                }
         string[] StateOffName = new string[] { "-", "異常", "運転中", "暖房", "冷房", "除湿(弱)", "除湿(中)", "除湿(強)" };
@@ -101,7 +101,7 @@ namespace AiryRemocon.ViewModels
         /// The temperature is shown only when State is non-zero and BitConv.IsValidS8 accepts the
         /// value. Otherwise "-" is shown.
         /// </summary>
-        public string OutTempStr { get { if (Dev.State != 0 && BitConv.IsValidS8(Dev.OutTemp)) { return Dev.OutTemp.ToString() + "℃"; } return "-"; } }
+        public string OutTempStr { get { if (Dev.State != ADevice.DEVICE_STATE_DISABLE && BitConv.IsValidS8(Dev.OutTemp)) { return Dev.OutTemp.ToString() + "℃"; } return "-"; } }
 
         public string SysaName { get { if (Dev.Sys[0] != null) return Dev.Sys[0].Name; return "-"; } }
         /// <summary>
@@ -432,7 +432,7 @@ namespace AiryRemocon.ViewModels
                 }
                 // TimerSettingNotify is raised only for a zone whose TimerMode is 2. It is reset
                 // each time TimerSetting opens the dialog.
-                if (Dev.Sys[sysSel]?.TimerMode == 2)
+                if (Dev.Sys[sysSel]?.TimerMode == Devsys.SYSTEM_TIMER_RECOM)
                     TimerSettingNotify = true;
             }
         }
@@ -447,11 +447,11 @@ namespace AiryRemocon.ViewModels
                 // Default patterns in Config.DefTimer are laid out as 6-byte blocks, with the
                 // State 3 block first and the other block 18 bytes later. Example: no = 2 with
                 // State 3 reads from byte 12; with any other State it reads from byte 30.
-                int defPos = no * 6 + ((Dev.State == 3) ? 0 : 18);
+                int defPos = no * 6 + ((Dev.State == ADevice.DEVICE_STATE_HEAT) ? 0 : 18);
                 // Only the first 6 bytes of the zone's active half are overwritten, so slots 0-47
                 // (6 bytes × 8 bits) are replaced and the remaining 12 bytes of that half are
                 // kept.
-                int schedPos = actIdx * 36 + ((Dev.State == 3) ? 0 : 18);
+                int schedPos = actIdx * 36 + ((Dev.State == ADevice.DEVICE_STATE_HEAT) ? 0 : 18);
                 // The copy writes into Dev.Schedule directly, and the Sel properties read that
                 // array on each get, so the notifications below are enough to repaint.
                 Array.Copy(Config.DefTimer, defPos, Dev.Schedule, schedPos, 6);
@@ -519,7 +519,7 @@ namespace AiryRemocon.ViewModels
             // Each zone owns 36 schedule bytes: bytes 0-17 are read when State is 3, bytes 18-35
             // otherwise. Within a half, slot no is bit no % 8 of byte no / 8. Example: zone 1,
             // State 4, slot 13 gives byte 1*36+18+1 = 55, bit 5.
-            int schedPos = idx * 36 + ((Dev.State == 3) ? 0 : 18) + no / 8;
+            int schedPos = idx * 36 + ((Dev.State == ADevice.DEVICE_STATE_HEAT) ? 0 : 18) + no / 8;
             return (Dev.Schedule[schedPos] & (1 << (no % 8))) != 0;
         }
 
@@ -528,7 +528,7 @@ namespace AiryRemocon.ViewModels
             if (idx < 0) return;
             // The byte offset is computed exactly as in getScheduleSel; the two must stay in step
             // or painted slots will not read back.
-            int schedPos = idx * 36 + ((Dev.State == 3) ? 0 : 18) + no / 8;
+            int schedPos = idx * 36 + ((Dev.State == ADevice.DEVICE_STATE_HEAT) ? 0 : 18) + no / 8;
             if (sel) {
                 Dev.Schedule[schedPos] |= (byte)(1 << (no % 8));
             } else {

@@ -18,7 +18,7 @@ namespace AiryRemocon.ViewModels
             {
                 // State 0 means the room has no valid data, so every label falls back to "-"
                 // instead of showing stale or default values.
-                if (Sys.State != 0)
+                if (Sys.State != Devsys.SYSTEM_STATE_DISABLE)
                 {
                     // ActualIdx 0 to 3 maps to the letters A to D; any other index shows "-" even
                     // while the room is active.
@@ -81,7 +81,7 @@ namespace AiryRemocon.ViewModels
         //運転状態(str)
         public string StateStr { get => StateName[Sys.State]; }
         //運転状態(Brush)
-        public SolidColorBrush StateBrush { get => (Sys.State == 2) ? HeaderBrush : BaseBrush; }
+        public SolidColorBrush StateBrush { get => (Sys.State == Devsys.SYSTEM_STATE_ON) ? HeaderBrush : BaseBrush; }
 
         //運転モード 
         private string[] TimerModeName = { "OFF", "入切", "おすすめ", "1 (一日中型)", "2 (夜型)", "3 (朝夜型)" };
@@ -110,16 +110,16 @@ namespace AiryRemocon.ViewModels
             }
         }
         //運転モード Radio:おすすめ用
-        public int TimerMode2 { get => (Sys.TimerMode != 2) ? 0 : 2; set => TimerMode = value; }
+        public int TimerMode2 { get => (Sys.TimerMode != Devsys.SYSTEM_TIMER_RECOM) ? Devsys.SYSTEM_TIMER_OFF : Devsys.SYSTEM_TIMER_RECOM; set => TimerMode = value; }
         //運転情報(str)
-        public string TimerModeStr { get => (Sys.State != 0) ? TimerModeName[Sys.TimerMode] : "-"; }
+        public string TimerModeStr { get => (Sys.State != Devsys.SYSTEM_STATE_DISABLE) ? TimerModeName[Sys.TimerMode] : "-"; }
         //運転情報(Brush)
         public SolidColorBrush TimerBrush {
             get {
                 var mode = TimerMode;
                 // Modes 1 and 2 are lit with the on brush; OFF and the numbered schedules use the
                 // base brush.
-                if (mode == 1 || mode == 2)
+                if (mode == Devsys.SYSTEM_TIMER_ON || mode == Devsys.SYSTEM_TIMER_RECOM)
                     return OnBrush;
                 else
                     return BaseBrush;
@@ -154,7 +154,7 @@ namespace AiryRemocon.ViewModels
             {
                 // The set temperature is shown only when the room is active and BitConv.IsValidU8
                 // accepts the value; otherwise the label reads "-".
-                if (Sys.State != 0 && BitConv.IsValidU8(Sys.SetTemp))
+                if (Sys.State != Devsys.SYSTEM_STATE_DISABLE && BitConv.IsValidU8(Sys.SetTemp))
                     return Sys.SetTemp.ToString() + "℃";
                 else
                     return "-";
@@ -183,7 +183,7 @@ namespace AiryRemocon.ViewModels
             {
                 // The measured temperature uses the signed check IsValidS8 because it can be below
                 // zero, unlike the set temperature.
-                if (Sys.State != 0 && BitConv.IsValidS8(Sys.GetTemp))
+                if (Sys.State != Devsys.SYSTEM_STATE_DISABLE && BitConv.IsValidS8(Sys.GetTemp))
                     return Sys.GetTemp.ToString() + "℃";
                 else
                     return "-";
@@ -213,7 +213,7 @@ namespace AiryRemocon.ViewModels
             get
             {
                 // FlowName has three entries, so Flow must be 0, 1 or 2 while the room is active.
-                if (Sys.State != 0)
+                if (Sys.State != Devsys.SYSTEM_STATE_DISABLE)
                     return FlowName[Sys.Flow];
                 else
                     return "-";
@@ -246,14 +246,14 @@ namespace AiryRemocon.ViewModels
             {
                 // SensorModeName has two entries, so SensorMode must be 0 or 1 while the room is
                 // active.
-                if (Sys.State != 0)
+                if (Sys.State != Devsys.SYSTEM_STATE_DISABLE)
                     return SensorModeName[Sys.SensorMode];
                 else
                     return "-";
             }
         }
         //センサーモード表記可能可否
-        public bool SensorModeEnable { get => (Sys.TimerMode == 2 && !Sys.BaseMode); }
+        public bool SensorModeEnable { get => (Sys.TimerMode == Devsys.SYSTEM_TIMER_RECOM && !Sys.BaseMode); }
         //センサーモード表記可能文字色
         public SolidColorBrush SensorModeFontBrush { get { return (SensorModeEnable) ? NormalFontBrush : DisableFontBrush; } }
 
@@ -283,7 +283,7 @@ namespace AiryRemocon.ViewModels
             {
                 // FloorModeName has four entries, so FloorMode must be 0 to 3 while the room is
                 // active.
-                if (Sys.State != 0)
+                if (Sys.State != Devsys.SYSTEM_STATE_DISABLE)
                     return FloorModeName[Sys.FloorMode];
                 else
                     return "-";
@@ -328,7 +328,7 @@ namespace AiryRemocon.ViewModels
         public void SysSetting()
         {
             //部屋の番号が無効の時は無視
-            if (Sys.ActualIdx < 0 || State == 0)
+            if (Sys.ActualIdx < 0 || State == Devsys.SYSTEM_STATE_DISABLE)
                 return;
 
             //部屋情報のコピー
